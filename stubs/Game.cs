@@ -9,7 +9,8 @@ public class HotkeyBar : MonoBehaviour
     public GameObject m_elementPrefab;
 
     /// <summary>
-    /// The game lays out its cells here; the plug-in's patch runs after it.
+    /// The game's own work on enabling the bar is not needed here; the plug-in's patch runs after
+    /// this method.
     /// </summary>
     private void OnEnable()
     {
@@ -24,7 +25,7 @@ public static class Hud
     /// <summary>
     /// The game's own #98D0FF for the slot numbers.
     /// </summary>
-    public static readonly Color NumberColor = new Color(0.59607846f, 0.8156863f, 1f, 1f);
+    private static readonly Color NumberColor = new Color(0.59607846f, 0.8156863f, 1f, 1f);
 
     /// <summary>
     /// The game's own tint of the marker on the equipped cell.
@@ -79,8 +80,9 @@ public static class Hud
 
         var binding = new GameObject("binding", typeof(RectTransform), typeof(TMP_Text));
         binding.transform.SetParent(cell.transform, false);
-        binding.GetComponent<TMP_Text>().text = number;
-        binding.GetComponent<TMP_Text>().color = NumberColor;
+        TMP_Text text = binding.GetComponent<TMP_Text>();
+        text.text = number;
+        text.color = NumberColor;
 
         var marker = new GameObject("equiped", typeof(RectTransform), typeof(Image));
         marker.transform.SetParent(cell.transform, false);
