@@ -115,9 +115,10 @@ namespace CustomHotbarColors
 
             HotbarBar bar = root.AddComponent<HotbarBar>();
             bar._image = CreateImage(rect);
-            // A new object starts active, so the cache starts visible. A first Apply with visible
-            // false then really hides it.
+            // A new object starts active and white, so the cache starts visible and white. A first
+            // Apply with visible false then really hides it, and any other color is written.
             bar._visible = true;
+            bar._color = bar._image.color;
 
             return bar;
         }
@@ -281,6 +282,7 @@ namespace CustomHotbarColors
                 CreateEdge(rect, "right", new Vector2(1f, 0f), new Vector2(1f, 1f), new Vector2(1f, 0.5f))
             };
             border._visible = true;
+            border._color = border._edges[0].color;
 
             return border;
         }
