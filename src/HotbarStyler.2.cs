@@ -173,7 +173,7 @@ namespace CustomHotbarColors
                 // Objects are found by name so a rebuilt cache reuses existing decorations. A
                 // leftover object without its component is destroyed, and one with the component
                 // is recreated on demand.
-                Transform border = cell.Find("CustomHotbarColorsBorder");
+                Transform border = cell.Find(HotbarBorder.ObjectName);
                 if (border != null)
                 {
                     state.Border = border.GetComponent<HotbarBorder>();
@@ -183,7 +183,7 @@ namespace CustomHotbarColors
                     }
                 }
 
-                Transform bar = cell.Find("CustomHotbarColorsBar");
+                Transform bar = cell.Find(HotbarBar.ObjectName);
                 if (bar != null)
                 {
                     state.Bar = bar.GetComponent<HotbarBar>();
