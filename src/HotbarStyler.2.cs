@@ -83,17 +83,16 @@ namespace CustomHotbarColors
                 return;
             }
 
-            HotkeyBar bar = _bar;
             // Unity's overloaded check also catches a destroyed bar. The cache is dropped because
             // its cells are gone with it.
-            if (!bar)
+            if (!_bar)
             {
                 _cells.Clear();
                 _styled = false;
                 return;
             }
 
-            Transform root = bar.transform;
+            Transform root = _bar.transform;
             if (!CacheMatches(root))
             {
                 RebuildCache(root);
@@ -101,7 +100,7 @@ namespace CustomHotbarColors
 
             if (!_originalsRead)
             {
-                ReadOriginals(bar);
+                ReadOriginals(_bar);
             }
 
             bool changed = false;
