@@ -51,7 +51,7 @@ namespace CustomHotbarColors
 
         private Side _side;
 
-        /// <returns>Whether the image (or its visibility) changed?</returns>
+        /// <returns>Whether the image (or its visibility) changed.</returns>
         internal bool Apply(bool visible, Color color, float thickness, float width, float offset, float along, Side side)
         {
             bool changed = false;
@@ -222,7 +222,7 @@ namespace CustomHotbarColors
 
         private bool _grow;
 
-        /// <returns>Whether the frame (or its visibility) changed?</returns>
+        /// <returns>Whether the frame (or its visibility) changed.</returns>
         internal bool Apply(bool visible, Color color, float thickness, float offset, bool grow)
         {
             bool changed = false;
